@@ -1,0 +1,288 @@
+using System;
+using System.Xml;
+using System.IO;
+using System.Collections.Generic;
+
+using Gtk;
+using Gdk;
+using Glade;
+
+namespace AmicEditor {
+	public partial class Cathegory {
+		public Cathegory() {
+			pictograms = new List <Pictogram>();
+      			numpicts = 0;
+		}
+
+		/// <summary>
+		/// A name ending in ".xml" loses the extension: "Food.xml" gives category "Food" and file
+		/// "Food.xml". The constructor writes the file at once.
+		/// </summary>
+		public Cathegory(string name, Gdk.Color color, Gdk.Color CreatedCathegoryFontColor, string CreatedCathegoryFont, string path) {
+			string file_aux=string.Empty;
+			string [] separated_name = name.Split('.');
+
+			if ((separated_name.Length>0)&&(separated_name[separated_name.Length-1]=="xml")) {
+				cathegoryname = name.Substring(0,name.Length-4);
+				file_aux=name;			
+			} else {
+				cathegoryname = name;
+				file_aux=name+".xml";
+			}
+
+			BackgroundColor=color;
+			file=file_aux;
+			dir_cathegory=path;
+			pictograms = new List <Pictogram>();
+			DefaultFont=CreatedCathegoryFont;
+			DefaultFontColor=CreatedCathegoryFontColor;
+			numpicts=0;
+
+			Save();
+		}
+
+
+		public string cathegoryname
+		{
+        		get;set;
+		}
+
+		/// <summary>
+		/// Kept in step with the list by Del and AddPictogram only; assigning the list directly
+		/// does not update it.
+		/// </summary>
+		public int numpicts
+    		{
+       			get;set;
+    		}
+
+		public string dir_cathegory
+    		{
+        		get;set;
+    		}
+
+    		public string file
+    		{
+        		get;set;
+    		}		
+
+		public Gdk.Color BackgroundColor
+        	{
+            		get;set;
+        	}
+
+		public Gdk.Color DefaultFontColor
+        	{
+            		get;set;
+        	}
+
+		public string DefaultFont
+        	{
+            		get;set;
+        	}
+
+    		public List <Pictogram> pictograms
+    		{
+        		get;set;
+    		}
+		
+		#region public methods
+
+		/// <summary>
+		/// Takes a colour string split on ':' and '/' into three parts and keeps the first two
+		/// characters of each, e.g. "rgb:ffff/8080/0000" gives "#ff8000". A one-character part is
+		/// zero-padded: "a" becomes "0a".
+		/// </summary>
+		public string TansformColor(string gtkcolor) {
+			string [] aux1 = gtkcolor.Split ( new char[] {':'} );
+			
+			// Split never returns an empty array, so this guard never fires; a string without ':'
+			// throws on the next line.
+			if (aux1.Length<1) return "#000000";
+			
+			string [] aux2 = aux1[1].Split ( new char[] {'/'} );
+
+			if (aux2.Length!=3) return "#000000";
+
+			string red,green,blue;
+
+			// A part of exactly two characters takes the else branch and keeps only its first
+			// character, so "ab" becomes "0a".
+			if (aux2[0].Length>2)
+				red=aux2[0].Substring(0,2);
+			else
+				red="0"+aux2[0].Substring(0,1);
+			if (aux2[1].Length>2)
+				green=aux2[1].Substring(0,2);
+			else
+				green="0"+aux2[1].Substring(0,1);
+			if (aux2[2].Length>2)
+				blue=aux2[2].Substring(0,2);
+			else
+				blue="0"+aux2[2].Substring(0,1);
+
+			return "#"+red+green+blue;
+		}		
+
+		/// <summary>
+		/// Does not clear existing pictograms before loading.
+		/// </summary>
+		public void Add(string name, string file, string path) {
+			cathegoryname=name;
+			dir_cathegory=path;
+			this.file=file;
+
+			this.LoadPictograms(file);
+		}
+
+		/// <summary>
+		/// With duplicate names the last match is removed, and the count drops only when something
+		/// was removed.
+		/// </summary>
+		public void Del(string _pictname) {
+			Pictogram pictoDeleted = null;
+			foreach (Pictogram p in pictograms) {
+				if (p.pictname==_pictname) {
+					pictoDeleted=p;
+				}
+			}
+			if (pictoDeleted!=null) {
+				numpicts-=1;
+				pictograms.Remove(pictoDeleted);
+			}
+		}
+
+		public void AddPictogram(Pictogram pic) {
+			pictograms.Add(pic);
+			numpicts+=1;
+		}
+
+		public bool ExistsPicWithName(string name) {
+		
+			bool res = false;
+
+			foreach (Pictogram p in pictograms) {
+				if (p.pictname==name) return true;
+			}
+			
+			return res;
+		}
+
+		public List <Pictogram> GetPictograms() {
+			return pictograms;
+		}
+
+		public Pictogram GetPictogram(string name) {
+			foreach (Pictogram p in pictograms) {
+				if (p.pictname==name) return p;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Returns null when validation fails, so callers must check before use.
+		/// </summary>
+		public XmlDocument LoadXML(string file, string xsd) {	
+			XmlDocument xmlDoc = new XmlDocument();	
+				
+			if (!XmlUtils.ValidaXSD(file,xsd))
+				return null;
+
+			xmlDoc.Load(file);
+			return xmlDoc;
+		}
+
+		public XmlDocument LoadPictogramsFrom(string Path) {
+			XmlDocument xmlDoc;
+			XmlDocument xmlAux;
+			
+			try {
+				xmlDoc = new XmlDocument();
+
+				xmlAux=LoadXML(Path,dir_cathegory+"/xsd/cathegory.xsd");
+
+				xmlDoc=xmlAux;
+		
+			} catch { xmlDoc=null; }			
+			return xmlDoc;
+		}
+
+		public bool Contains(string picname) {
+			foreach (Pictogram p in this.pictograms) {
+				Console.WriteLine ("provant "+picname+" amb... "+p.pictname);
+				if (picname==p.pictname)
+					return true;
+			}
+			return false;
+		}
+
+		
+		/// <summary>
+		/// Writes to a path built from the category name, not from the file property, so the two
+		/// must agree. The old file is deleted first, so a failure while writing loses it.
+		/// </summary>
+		public bool Save() {
+			
+			FileStream Fs = null;
+			StreamWriter Sw = null;
+
+			try {
+				Console.WriteLine ("Saving:"+dir_cathegory+"/"+cathegoryname+".xml");
+
+				if (System.IO.File.Exists(dir_cathegory+"/"+cathegoryname+".xml")) {
+					System.IO.File.Delete(dir_cathegory+"/"+cathegoryname+".xml");
+				}
+			
+				Fs=new FileStream(dir_cathegory+"/"+cathegoryname+".xml",FileMode.OpenOrCreate,FileAccess.Write);
+				Sw=new StreamWriter(Fs);
+			
+				Sw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+				Sw.WriteLine("<cathegory xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"xsd/cathegory.xsd\">");
+				// Values are written without XML escaping, so a name containing '<' or '&'
+				// produces a file that fails the schema on the next load.
+				Sw.WriteLine("<cathegoryname>"+cathegoryname+"</cathegoryname>");
+				Sw.WriteLine("<defaultColor>"+TansformColor(BackgroundColor.ToString())+"</defaultColor>");
+				Sw.WriteLine("<defaultFont>"+DefaultFont+"</defaultFont>");
+				Sw.WriteLine("<defaultFontColor>"+TansformColor(DefaultFontColor.ToString())+"</defaultFontColor>");
+				Sw.WriteLine("<pictograms>");
+
+				foreach (Pictogram p in pictograms) {
+					Sw.WriteLine ("\t<pictogram>");
+					Sw.WriteLine ("\t<pictname>"+p.pictname+"</pictname>");
+					// Writes the pictogram name into the background element, not the background
+					// colour.
+					Sw.WriteLine ("\t<background>"+p.pictname+"</background>");
+					Sw.WriteLine ("\t<images>");
+					foreach (PictImage image in p.images) {
+						Sw.WriteLine ("\t\t<image>");
+						Sw.WriteLine ("\t\t\t<theme>"+image.theme+"</theme>");
+						Sw.WriteLine ("\t\t\t<source>"+image.source+"</source>");
+						Sw.WriteLine ("\t\t</image>");
+					}
+					Sw.WriteLine ("\t</images>");
+					Sw.WriteLine ("\t<caption fontface=\""+p.fontface+"\" size=\""+p.fontsize+"\" typeface=\""+p.typeface+"\" color=\""+TansformColor(p.fontcolor.ToString())+"\">"+p.caption+"</caption>"); 
+					Sw.WriteLine ("\t<action>");
+					Sw.WriteLine ("\t\t<speech>"+p.actionSpeech+"</speech>");
+					Sw.WriteLine ("\t\t<sound>"+p.actionSound+"</sound>");
+					Sw.WriteLine ("\t</action>");
+					Sw.WriteLine ("\t</pictogram>");
+				}	
+
+				Sw.WriteLine("</pictograms>");
+				Sw.WriteLine("</cathegory>");
+				
+        			// Closing the writer flushes it and closes the underlying stream.
+        			Sw.Close();
+			
+				return true;
+		    	} catch (System.Exception e) {
+				Console.WriteLine ("Excepcio escrivint: "+e);
+				if (Sw!=null) { Sw.Close (); }
+				return false;
+			}
+		}
+
+	}
+
+	#endregion
+}
