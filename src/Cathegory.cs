@@ -89,9 +89,9 @@ namespace AmicEditor {
 		#region public methods
 
 		/// <summary>
-		/// Takes a colour string split on ':' and '/' into three parts and keeps the first two
-		/// characters of each, e.g. "rgb:ffff/8080/0000" gives "#ff8000". A one-character part is
-		/// zero-padded: "a" becomes "0a".
+		/// Takes a colour string split on ':' and '/' into three 16-bit hex parts, as
+		/// Gdk.Color.ToString writes them without leading zeros, and keeps the high byte of each,
+		/// e.g. "rgb:a0a/8080/0" gives "#0a8000".
 		/// </summary>
 		public string TansformColor(string gtkcolor) {
 			string [] aux1 = gtkcolor.Split ( new char[] {':'} );
@@ -104,24 +104,10 @@ namespace AmicEditor {
 
 			if (aux2.Length!=3) return "#000000";
 
-			string red,green,blue;
-
-			// A part of exactly two characters takes the else branch and keeps only its first
-			// character, so "ab" becomes "0a".
-			if (aux2[0].Length>2)
-				red=aux2[0].Substring(0,2);
-			else
-				red="0"+aux2[0].Substring(0,1);
-			if (aux2[1].Length>2)
-				green=aux2[1].Substring(0,2);
-			else
-				green="0"+aux2[1].Substring(0,1);
-			if (aux2[2].Length>2)
-				blue=aux2[2].Substring(0,2);
-			else
-				blue="0"+aux2[2].Substring(0,1);
-
-			return "#"+red+green+blue;
+			string color="#";
+			foreach (string part in aux2)
+				color+=(Convert.ToInt32(part,16)>>8).ToString("x2");
+			return color;
 		}		
 
 		/// <summary>
@@ -249,9 +235,7 @@ namespace AmicEditor {
 				foreach (Pictogram p in pictograms) {
 					Sw.WriteLine ("\t<pictogram>");
 					Sw.WriteLine ("\t<pictname>"+p.pictname+"</pictname>");
-					// Writes the pictogram name into the background element, not the background
-					// colour.
-					Sw.WriteLine ("\t<background>"+p.pictname+"</background>");
+					Sw.WriteLine ("\t<background>"+TansformColor(p.background.ToString())+"</background>");
 					Sw.WriteLine ("\t<images>");
 					foreach (PictImage image in p.images) {
 						Sw.WriteLine ("\t\t<image>");
