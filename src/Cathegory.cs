@@ -193,6 +193,50 @@ namespace AmicEditor {
 			return xmlDoc;
 		}
 
+		/// <summary>
+		/// Fills the category from a file in the format Save writes; each pictogram goes through
+		/// AddPictogram. A file that fails the schema leaves the category as it is.
+		/// </summary>
+		public void LoadPictograms(string file) {
+			XmlDocument xmlDoc = LoadPictogramsFrom(file);
+			if (xmlDoc==null) return;
+
+			XmlElement root = xmlDoc.DocumentElement;
+			BackgroundColor=ParseColor(root["defaultColor"].InnerText,BackgroundColor);
+			DefaultFont=root["defaultFont"].InnerText;
+			DefaultFontColor=ParseColor(root["defaultFontColor"].InnerText,DefaultFontColor);
+
+			foreach (XmlElement node in root["pictograms"].GetElementsByTagName("pictogram")) {
+				Pictogram p = new Pictogram();
+				p.pictname=node["pictname"].InnerText;
+				p.background=ParseColor(node["background"].InnerText,p.background);
+				foreach (XmlElement img in node["images"].GetElementsByTagName("image")) {
+					PictImage image = new PictImage();
+					image.theme=img["theme"].InnerText;
+					image.source=img["source"].InnerText;
+					p.Add(image);
+				}
+				XmlElement caption = node["caption"];
+				p.caption=caption.InnerText;
+				p.fontface=caption.GetAttribute("fontface");
+				p.fontsize=caption.GetAttribute("size");
+				p.typeface=caption.GetAttribute("typeface");
+				p.fontcolor=ParseColor(caption.GetAttribute("color"),p.fontcolor);
+				p.actionSpeech=node["action"]["speech"].InnerText;
+				p.actionSound=node["action"]["sound"].InnerText;
+				AddPictogram(p);
+			}
+		}
+
+		/// <summary>
+		/// Reads a "#rrggbb" colour; one that does not parse gives the fallback.
+		/// </summary>
+		static Gdk.Color ParseColor(string spec, Gdk.Color fallback) {
+			Gdk.Color color = fallback;
+			Gdk.Color.Parse(spec, ref color);
+			return color;
+		}
+
 		public bool Contains(string picname) {
 			foreach (Pictogram p in this.pictograms) {
 				Console.WriteLine ("provant "+picname+" amb... "+p.pictname);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using System.Collections.Generic;
 
 namespace AmicEditor {
@@ -74,6 +75,21 @@ namespace AmicEditor {
 			}
 		}
 		
+		/// <summary>
+		/// Reads dir/themes.xml, checked against dir/xsd/themes.xsd; a missing or invalid file
+		/// leaves the list empty.
+		/// </summary>
+		void ReadThemes(string dir) {
+			themes = new List <Theme>();
+			if (!XmlUtils.ValidaXSD(dir+"/themes.xml",dir+"/xsd/themes.xsd")) return;
+
+			XmlDocument doc = new XmlDocument();
+			doc.Load(dir+"/themes.xml");
+			foreach (XmlElement t in doc.DocumentElement.GetElementsByTagName("theme")) {
+				themes.Add(new Theme(t["name"].InnerText,t["description"].InnerText));
+			}
+		}
+
 		public bool Exists(string ThemeName) {
 			foreach (Theme t in themes) {
 				if (t.name==ThemeName) { return true; }

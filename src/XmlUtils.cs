@@ -6,7 +6,7 @@ namespace AmicEditor {
 	public static class XmlUtils {
 		/// <summary>
 		/// Returns false for any exception, schema errors and unreadable or missing files alike, so
-		/// callers cannot tell them apart. The schema path also serves as its target namespace.
+		/// callers cannot tell them apart. The schema takes the target namespace it declares.
 		/// </summary>
 		public static bool ValidaXSD(string fitxer,string doctype){
 			bool validat=true;
@@ -14,7 +14,7 @@ namespace AmicEditor {
 				XmlReaderSettings xmlSettings = new XmlReaderSettings();
 				Console.WriteLine("Validating XML file "+fitxer+" with schema "+doctype);
 				xmlSettings.ValidationType=ValidationType.Schema;
-				xmlSettings.Schemas.Add(doctype,XmlReader.Create(doctype));
+				xmlSettings.Schemas.Add(null,XmlReader.Create(doctype));
 				using (XmlReader reader = XmlReader.Create(fitxer, xmlSettings))
 					{
 						while (reader.Read());
