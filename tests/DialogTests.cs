@@ -17,9 +17,7 @@ namespace AmicEditor.Tests {
 		[TestFixtureSetUp]
 		public void InitGtk() {
 			Application.Init();
-			dir = Path.Combine(Path.GetTempPath(), "amic-"+Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir+"/xsd");
-			File.Copy(GalleryTests.Data("gallery/xsd/cathegory.xsd"), dir+"/xsd/cathegory.xsd");
+			dir = GalleryTests.NewGalleryFolder();
 		}
 
 		[TestFixtureTearDown]

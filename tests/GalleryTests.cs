@@ -14,12 +14,20 @@ namespace AmicEditor.Tests {
 			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../data/"+file);
 		}
 
+		/// <summary>
+		/// A new folder with both shipped schemas in its xsd/ folder.
+		/// </summary>
+		internal static string NewGalleryFolder() {
+			string folder = Path.Combine(Path.GetTempPath(), "amic-"+Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder+"/xsd");
+			File.Copy(Data("gallery/xsd/cathegory.xsd"), folder+"/xsd/cathegory.xsd");
+			File.Copy(Data("themes/xsd/themes.xsd"), folder+"/xsd/themes.xsd");
+			return folder;
+		}
+
 		[SetUp]
 		public void NewFolder() {
-			dir = Path.Combine(Path.GetTempPath(), "amic-"+Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir+"/xsd");
-			File.Copy(Data("gallery/xsd/cathegory.xsd"), dir+"/xsd/cathegory.xsd");
-			File.Copy(Data("themes/xsd/themes.xsd"), dir+"/xsd/themes.xsd");
+			dir = NewGalleryFolder();
 		}
 
 		[TearDown]
