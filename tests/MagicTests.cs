@@ -19,5 +19,16 @@ namespace AmicEditor.Tests {
 				Directory.Delete(dir, true);
 			}
 		}
+
+		[Test]
+		public void CameraJpegIsAnImage() {
+			string dir = GalleryTests.NewGalleryFolder();
+			try {
+				File.WriteAllBytes(dir+"/camera.jpg", new byte[] {0xff,0xd8,0xff,0xe1,0x00,0x16,0x45,0x78,0x69,0x66});
+				Assert.IsTrue(new Magic().isImageFile(dir+"/camera.jpg"));
+			} finally {
+				Directory.Delete(dir, true);
+			}
+		}
 	}
 }
