@@ -68,7 +68,8 @@ namespace AmicEditor {
       Console.WriteLine ("Selteria Amic Exception: "+ex);
  }
 } else {
-// A missing file shows a placeholder but leaves ImageIsValid unchanged from the last selection.
+// A missing file, a folder or no selection shows a placeholder and is not a valid image.
+ImageIsValid=false;
 Gtk.Image ImgX = new Gtk.Image("rsrc/image-missing.png");
 img=ImgX;
 }

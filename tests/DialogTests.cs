@@ -25,7 +25,7 @@ namespace AmicEditor.Tests {
 			Directory.Delete(dir, true);
 		}
 
-		static object Field(object o, string name) {
+		internal static object Field(object o, string name) {
 			return o.GetType().GetField(name, BindingFlags.NonPublic|BindingFlags.Instance).GetValue(o);
 		}
 
@@ -64,6 +64,27 @@ namespace AmicEditor.Tests {
 			SaveSoundWindow sound = new SaveSoundWindow(dir+"/none.wav");
 			AssertBound(sound);
 			((Dialog)Field(sound, "ChooseFile")).Destroy();
+		}
+
+		static void Pump() {
+			for (int i = 0; i < 50; i++) {
+				while (Application.EventsPending()) Application.RunIteration();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+
+		[Test]
+		public void ImageChooserTakesNoFolderAfterAnImage() {
+			File.Copy(GalleryTests.Data("default/notfound.png"), dir+"/red.png", true);
+			SaveFileWindow image = new SaveFileWindow(dir+"/none.png");
+			FileChooserWidget chooser = (FileChooserWidget)Field(image, "ImgSelectorWidget");
+			chooser.SetFilename(dir+"/red.png");
+			Pump();
+			Assert.IsTrue((bool)Field(image, "ImageIsValid"));
+			chooser.SetFilename(dir+"/xsd");
+			Pump();
+			Assert.IsFalse((bool)Field(image, "ImageIsValid"));
+			((Dialog)Field(image, "ChooseFile")).Destroy();
 		}
 
 		[Test]
