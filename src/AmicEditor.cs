@@ -737,9 +737,9 @@ namespace AmicEditor
 							Pango.FontDescription desc = Pango.FontDescription.FromString (btnFont.FontName);
 							CurrentPic.fontface = desc.Family;
 							CurrentPic.typeface = desc.Weight+" "+desc.Style;
-							// Pango sizes are in thousandths of a point (Pango.Scale is 1024); for
-							// example 12288 / 1000 gives 12.
-							CurrentPic.fontsize = (desc.Size/1000).ToString();
+							// Pango sizes are in 1024ths of a point (Pango.Scale); for example
+							// 12288 / 1024 gives 12.
+							CurrentPic.fontsize = (desc.Size/Pango.Scale.PangoScale).ToString();
 							
 							CurrentPic.fontcolor = BtnFontColor.Color;
 							CurrentPic.background = BtnBackground.Color;
