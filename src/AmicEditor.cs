@@ -361,6 +361,7 @@ namespace AmicEditor
 			CatActual = cat_name;
 			// Switching category clears the pictogram selection, so the edit controls are disabled
 			// until a pictogram is picked.
+			CurrentPic = null;
 			SetControlsPictogram(false);
 		}
 		
@@ -887,9 +888,9 @@ namespace AmicEditor
 				if (CurrentPic != null)
 				{
 					Copied = CurrentPic.Copy();
+					CopyOrCut = 2;
+					CatFromCut = PictogramsActual.cathegoryname;
 				}
-				CopyOrCut = 2;
-				CatFromCut = PictogramsActual.cathegoryname;
 			} catch (Exception exc)
 			{
 				Console.WriteLine("Cut Exception: "+exc);	

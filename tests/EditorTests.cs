@@ -98,5 +98,24 @@ namespace AmicEditor.Tests {
 			Pictogram apple = new Gallery(dir).GetPictogramsFrom("Food").GetPictogram("apple");
 			Assert.AreEqual(new string[] {"Serif", "48"}, new string[] {apple.fontface, apple.fontsize});
 		}
+
+		[Test]
+		public void CutTakesOnlyThePictogramSelectedInTheShownCategory() {
+			SelectCategory("Food");
+			SelectPictogram("apple");
+			SelectCategory("Drinks");
+			Click("BtCut");
+			Click("BtPaste");
+			Assert.AreEqual(new string[] {"apple", "milk"}, Names("Drinks"));
+			Assert.AreEqual(new string[] {"apple"}, Names("Food"));
+
+			SelectCategory("Food");
+			SelectPictogram("apple");
+			Click("BtCut");
+			SelectCategory("Drinks");
+			Click("BtPaste");
+			Assert.AreEqual(new string[] {"apple", "milk", "apple0"}, Names("Drinks"));
+			Assert.AreEqual(new string[0], Names("Food"));
+		}
 	}
 }
