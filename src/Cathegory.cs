@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.IO;
 using System.Collections.Generic;
+using System.Security;
 
 using Gtk;
 using Gdk;
@@ -268,30 +269,29 @@ namespace AmicEditor {
 			
 				Sw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 				Sw.WriteLine("<cathegory xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"xsd/cathegory.xsd\">");
-				// Values are written without XML escaping, so a name containing '<' or '&'
-				// produces a file that fails the schema on the next load.
-				Sw.WriteLine("<cathegoryname>"+cathegoryname+"</cathegoryname>");
+				// Text values are XML-escaped, so a name containing '<' or '&' loads again.
+				Sw.WriteLine("<cathegoryname>"+SecurityElement.Escape(cathegoryname)+"</cathegoryname>");
 				Sw.WriteLine("<defaultColor>"+TansformColor(BackgroundColor.ToString())+"</defaultColor>");
-				Sw.WriteLine("<defaultFont>"+DefaultFont+"</defaultFont>");
+				Sw.WriteLine("<defaultFont>"+SecurityElement.Escape(DefaultFont)+"</defaultFont>");
 				Sw.WriteLine("<defaultFontColor>"+TansformColor(DefaultFontColor.ToString())+"</defaultFontColor>");
 				Sw.WriteLine("<pictograms>");
 
 				foreach (Pictogram p in pictograms) {
 					Sw.WriteLine ("\t<pictogram>");
-					Sw.WriteLine ("\t<pictname>"+p.pictname+"</pictname>");
+					Sw.WriteLine ("\t<pictname>"+SecurityElement.Escape(p.pictname)+"</pictname>");
 					Sw.WriteLine ("\t<background>"+TansformColor(p.background.ToString())+"</background>");
 					Sw.WriteLine ("\t<images>");
 					foreach (PictImage image in p.images) {
 						Sw.WriteLine ("\t\t<image>");
-						Sw.WriteLine ("\t\t\t<theme>"+image.theme+"</theme>");
-						Sw.WriteLine ("\t\t\t<source>"+image.source+"</source>");
+						Sw.WriteLine ("\t\t\t<theme>"+SecurityElement.Escape(image.theme)+"</theme>");
+						Sw.WriteLine ("\t\t\t<source>"+SecurityElement.Escape(image.source)+"</source>");
 						Sw.WriteLine ("\t\t</image>");
 					}
 					Sw.WriteLine ("\t</images>");
-					Sw.WriteLine ("\t<caption fontface=\""+p.fontface+"\" size=\""+p.fontsize+"\" typeface=\""+p.typeface+"\" color=\""+TansformColor(p.fontcolor.ToString())+"\">"+p.caption+"</caption>"); 
+					Sw.WriteLine ("\t<caption fontface=\""+SecurityElement.Escape(p.fontface)+"\" size=\""+SecurityElement.Escape(p.fontsize)+"\" typeface=\""+SecurityElement.Escape(p.typeface)+"\" color=\""+TansformColor(p.fontcolor.ToString())+"\">"+SecurityElement.Escape(p.caption)+"</caption>"); 
 					Sw.WriteLine ("\t<action>");
-					Sw.WriteLine ("\t\t<speech>"+p.actionSpeech+"</speech>");
-					Sw.WriteLine ("\t\t<sound>"+p.actionSound+"</sound>");
+					Sw.WriteLine ("\t\t<speech>"+SecurityElement.Escape(p.actionSpeech)+"</speech>");
+					Sw.WriteLine ("\t\t<sound>"+SecurityElement.Escape(p.actionSound)+"</sound>");
 					Sw.WriteLine ("\t</action>");
 					Sw.WriteLine ("\t</pictogram>");
 				}	

@@ -39,7 +39,7 @@ namespace AmicEditor {
 					XmlElement root = doc.DocumentElement;			
 					// The first child of the root is taken as the category name, so the schema
 					// must keep cathegoryname first.
-					cat.Add(root.FirstChild.InnerXml,xml_files[i],_dir_gallery);
+					cat.Add(root.FirstChild.InnerText,xml_files[i],_dir_gallery);
 					cathegories.Add(cat);
 				}
 			}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
+using System.Security;
 
 namespace AmicEditor {
 	public partial class Themes {
@@ -38,7 +39,7 @@ namespace AmicEditor {
 
 		/// <summary>
 		/// The old themes.xml is deleted before writing, so a failure part way leaves a partial or
-		/// missing file. Names are not escaped.
+		/// missing file.
 		/// </summary>
 		public bool Save() {
 			FileStream Fs = null;
@@ -58,8 +59,8 @@ namespace AmicEditor {
 				
 				foreach (Theme t in themes) {
 					Sw.WriteLine ("\t<theme>");
-					Sw.WriteLine ("\t\t<name>"+t.name+"</name>");
-					Sw.WriteLine ("\t\t<description>"+t.description+"</description>"); 
+					Sw.WriteLine ("\t\t<name>"+SecurityElement.Escape(t.name)+"</name>");
+					Sw.WriteLine ("\t\t<description>"+SecurityElement.Escape(t.description)+"</description>"); 
 					Sw.WriteLine ("\t</theme>");
 				}				
 

@@ -109,6 +109,17 @@ namespace AmicEditor.Tests {
 		}
 
 		[Test]
+		public void NamesWithMarkupComeBack() {
+			Cathegory cat = new Cathegory("Fruit & Veg", Rgb(0,0,0), Rgb(0,0,0), "Sans 12", dir);
+			Pictogram salt = Pict("salt <fine>");
+			salt.caption = "Salt & pepper";
+			cat.AddPictogram(salt);
+			Assert.IsTrue(cat.Save());
+
+			Assert.AreEqual("Salt & pepper", Load("Fruit & Veg").GetPictogram("salt <fine>").caption);
+		}
+
+		[Test]
 		public void DelRemovesTheLastMatchAndCountsOnlyRemovals() {
 			Cathegory cat = new Cathegory("Toys", Rgb(0,0,0), Rgb(0,0,0), "Sans 12", dir);
 			Pictogram first = Pict("ball");
