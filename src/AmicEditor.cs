@@ -274,6 +274,7 @@ namespace AmicEditor
 					}
 				}
 			}
+			sr.Close();
 		}
 		
 		public void InitIconView()

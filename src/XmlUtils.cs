@@ -14,7 +14,8 @@ namespace AmicEditor {
 				XmlReaderSettings xmlSettings = new XmlReaderSettings();
 				Console.WriteLine("Validating XML file "+fitxer+" with schema "+doctype);
 				xmlSettings.ValidationType=ValidationType.Schema;
-				xmlSettings.Schemas.Add(null,XmlReader.Create(doctype));
+				using (XmlReader schema = XmlReader.Create(doctype))
+					xmlSettings.Schemas.Add(null,schema);
 				using (XmlReader reader = XmlReader.Create(fitxer, xmlSettings))
 					{
 						while (reader.Read());
