@@ -395,7 +395,7 @@ namespace AmicEditor
 			IconStore = new ListStore (typeof(string), typeof(string), typeof(Gdk.Pixbuf), typeof(bool));
 			// The store sorts by pictogram name, so icon order does not follow the order of the
 			// category's list.
-			IconStore.SetSortColumnId (1, SortType.Ascending);
+			IconStore.SetSortColumnId (COL_DISPLAY_NAME, SortType.Ascending);
 			
 			try
 			{
@@ -475,8 +475,8 @@ namespace AmicEditor
 				iconView = new IconView(IconStore);
 				
 				iconView.SelectionMode = SelectionMode.Single;
-				iconView.TextColumn = 1;
-				iconView.PixbufColumn = 2;			
+				iconView.TextColumn = COL_DISPLAY_NAME;
+				iconView.PixbufColumn = COL_PIXBUF;			
 
 				iconView.SelectionChanged += new EventHandler(HandleIconViewSelectionChanged);
 				
@@ -509,7 +509,7 @@ namespace AmicEditor
 				treepath  =  iconView.SelectedItems[0];
 				IconStore.GetIter(out iter, treepath);
 			
-				nomPictActual = IconStore.GetValue(iter,1).ToString();
+				nomPictActual = IconStore.GetValue(iter,COL_DISPLAY_NAME).ToString();
 				categoria = IconStore.GetValue(iter,0).ToString();
 			}
 			
@@ -864,7 +864,7 @@ namespace AmicEditor
 					{
 		                GLib.Value val = new GLib.Value();
 						TreePath treepath;
-		                iconView.Model.GetValue(iter, 1, ref val);
+		                iconView.Model.GetValue(iter, COL_DISPLAY_NAME, ref val);
 		                if ((val.Val as string).Equals(nompictcopiat)) 
 						{
 							Console.WriteLine("El nom es..."+nompictcopiat);
