@@ -297,8 +297,7 @@ namespace AmicEditor
 		/// </summary>
 		public void AddCathegoriesToView()
 		{	
-			List<Cathegory> cats = new List<Cathegory>();
-			cats = MyGallery.getCathegories();
+			List<Cathegory> cats = MyGallery.getCathegories();
 			
 			TreeViewColumn col = new TreeViewColumn ();
 			TreeViewColumn col1 = new TreeViewColumn ();
@@ -499,8 +498,8 @@ namespace AmicEditor
 		{
 			string nomPictActual = string.Empty;
 			string categoria = string.Empty;
-			TreePath treepath = new TreePath();
-			TreeIter iter = new TreeIter();
+			TreePath treepath;
+			TreeIter iter;
 			
 			// An empty selection leaves the names empty, so CatActual is cleared and the controls
 			// are disabled.
@@ -574,8 +573,7 @@ namespace AmicEditor
 				//
 				//Demanen totes les categories les injecta en un comboBox
 				//
-				List<Cathegory> cats = new List<Cathegory>();
-				cats = MyGallery.getCathegories();
+				List<Cathegory> cats = MyGallery.getCathegories();
 				Gtk.ListStore combostore = new Gtk.ListStore (typeof (string));
 				ComboBoxClass.Clear();
 			
@@ -682,7 +680,7 @@ namespace AmicEditor
 	                                  			DialogFlags.DestroyWithParent,
 		                              			MessageType.Error, 
 	                                 			ButtonsType.Ok, Catalog.GetString("The Pictogram should have any name. Please, write it before saving."));
-						ResponseType result = (ResponseType)md.Run ();
+						md.Run ();
 						md.Destroy();
 					}
 					else if (InputTextName.Text != SelectedPic.pictname && PictogramsActual.Contains(InputTextName.Text))
@@ -691,7 +689,7 @@ namespace AmicEditor
 	                                  			DialogFlags.DestroyWithParent,
 		                              			MessageType.Error, 
 	                                 			ButtonsType.Ok, Catalog.GetString("There can not exists two pictograms with the same name."));
-						ResponseType result = (ResponseType)md.Run ();
+						md.Run ();
 						md.Destroy();
 					}
 					else if (CurrentPic != null)
@@ -706,7 +704,7 @@ namespace AmicEditor
 		                              					MessageType.Question, 
 		                                 				ButtonsType.YesNo, Catalog.GetString("You will move this pictogram from cathegory ")+CatActual+Catalog.GetString(" to cathegoty ")+ComboBoxClass.ActiveText+Catalog.GetString(". Do you want to continue?"));
 							ResponseType result = (ResponseType)md.Run ();
-							if ((int) result == (int) ResponseType.Yes)
+							if (result == ResponseType.Yes)
 							{
 								accept = true;
 							}
@@ -817,8 +815,7 @@ namespace AmicEditor
 				{
 					if (PictogramsActual != null && Copied !=null)
 					{
-						Pictogram newpict = new Pictogram();
-						newpict = Copied.Copy();
+						Pictogram newpict = Copied.Copy();
 						nompictcopiat = newpict.pictname;
 						if (!PictogramsActual.ExistsPicWithName(Copied.pictname))
 						{
@@ -1114,7 +1111,6 @@ namespace AmicEditor
 		/// </summary>
 		private void ActualitzaImatge()
 		{
-			string path = dir_img+"/"+BtImgSel.Label;
 			Console.WriteLine("+++++++++++++++++++++++++++++++++++++++++"+SelectedImageFile+"***********+");
 			
 			string[] parts = BtImgSel.Label.Split('/');
@@ -1202,8 +1198,7 @@ namespace AmicEditor
 			if (CatActual != string.Empty && ComboBoxClass.ActiveText != string.Empty)
 			{
 				Cathegory catseleccionada = MyGallery.GetPictogramsFrom(ComboBoxClass.ActiveText);
-				Gdk.Color fons = catseleccionada.BackgroundColor;
-				BtnBackground.Color = fons;
+				BtnBackground.Color = catseleccionada.BackgroundColor;
 			}
 		}
 		

@@ -146,13 +146,11 @@ namespace AmicEditor {
 
 		public bool ExistsPicWithName(string name) {
 		
-			bool res = false;
-
 			foreach (Pictogram p in pictograms) {
 				if (p.pictname==name) return true;
 			}
 			
-			return res;
+			return false;
 		}
 
 		public List <Pictogram> GetPictograms() {
@@ -181,14 +179,9 @@ namespace AmicEditor {
 
 		public XmlDocument LoadPictogramsFrom(string Path) {
 			XmlDocument xmlDoc;
-			XmlDocument xmlAux;
 			
 			try {
-				xmlDoc = new XmlDocument();
-
-				xmlAux=LoadXML(Path,dir_cathegory+"/xsd/cathegory.xsd");
-
-				xmlDoc=xmlAux;
+				xmlDoc=LoadXML(Path,dir_cathegory+"/xsd/cathegory.xsd");
 		
 			} catch { xmlDoc=null; }			
 			return xmlDoc;

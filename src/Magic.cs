@@ -138,7 +138,7 @@ namespace AmicEditor
                 bool sigok = true;
                 // Indexes eight bytes of each signature and mask, so every table entry must be at
                 // least eight bytes long.
-                for (int j = 0; j < 8 && sigok != false; j++)
+                for (int j = 0; j < 8 && sigok; j++)
                 {
                     System.Console.WriteLine("Compare " + Signatures[r][j] + " amb " + magic[j]);
                     // 255 se usa como máscara negro que se tiene que leer

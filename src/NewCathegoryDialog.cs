@@ -49,7 +49,7 @@ namespace AmicEditor {
 				   MessageType.Error, 
 		      		   ButtonsType.Ok,
 				   Catalog.GetString("The Cathegory should have any name. Please, write it before saving."));
-				ResponseType response = (ResponseType)emptyname.Run ();
+				emptyname.Run ();
 				emptyname.Destroy();
 			} else
 			if ( MyGallery.Exists(CatName.Text) ) {
@@ -58,7 +58,7 @@ namespace AmicEditor {
 				   MessageType.Error, 
 		      		   ButtonsType.Ok,
 				   Catalog.GetString("This Cathegory already exists. Please, select another name."));
-				ResponseType response = (ResponseType)existingname.Run ();
+				existingname.Run ();
 				existingname.Destroy();
 			} else {
 				// Results are published before the loop quits so that the caller, resumed after

@@ -59,12 +59,12 @@ namespace AmicEditor
 				                                      Catalog.GetString ("The Theme should have any name. Please, write it before saving."));
 				// Each rejection only closes the message box, so the dialog stays open and the
 				// user can correct the name.
-				ResponseType result = (ResponseType)md.Run ();
+				md.Run ();
 				md.Destroy ();
 			}else if (MyThemes.Exists(ThemeName.Text)){
 				MessageDialog md = new MessageDialog (NewTheme, DialogFlags.DestroyWithParent, MessageType.Error, ButtonsType.Ok,
 				                                      Catalog.GetString ("The Theme name already exists. Please, select another name."));
-				ResponseType result = (ResponseType)md.Run ();
+				md.Run ();
 				md.Destroy ();
 			}else{
 				// The flag tells the caller the three shared fields hold a new theme; Cancel never

@@ -85,13 +85,12 @@ namespace AmicEditor {
 		}
 		
 		public bool ExistsImage(PictImage _img) {
-			bool exists = false;
 			foreach (PictImage image in images) {
 				if ((image.theme==_img.theme)&&(image.source==_img.source)) {
 					return true;
 				}
 			}			
-			return exists;
+			return false;
 		}
 
 		/// <summary>

@@ -70,8 +70,7 @@ namespace AmicEditor {
 } else {
 // A missing file, a folder or no selection shows a placeholder and is not a valid image.
 ImageIsValid=false;
-Gtk.Image ImgX = new Gtk.Image("rsrc/image-missing.png");
-img=ImgX;
+img = new Gtk.Image("rsrc/image-missing.png");
 }
 try {
 		int width = 150;
@@ -154,7 +153,7 @@ try {
 				   MessageType.Warning, 
 		      		   ButtonsType.Close,
 				   Catalog.GetString("You need to select a valid image file."));
-				ResponseType responsefailed = (ResponseType)wrongimage.Run ();
+				wrongimage.Run ();
 				wrongimage.Destroy();
 
 			}

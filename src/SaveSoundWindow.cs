@@ -1,4 +1,3 @@
-using AmicEditor;
 using System;
 using Gtk;
 using Glade;

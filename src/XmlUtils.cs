@@ -9,7 +9,6 @@ namespace AmicEditor {
 		/// callers cannot tell them apart. The schema takes the target namespace it declares.
 		/// </summary>
 		public static bool ValidaXSD(string fitxer,string doctype){
-			bool validat=true;
 			try {			
 				XmlReaderSettings xmlSettings = new XmlReaderSettings();
 				Console.WriteLine("Validating XML file "+fitxer+" with schema "+doctype);
@@ -20,7 +19,7 @@ namespace AmicEditor {
 					{
 						while (reader.Read());
 					}
-				return validat;
+				return true;
 			} catch (Exception e) {
 				Console.WriteLine("File "+fitxer+" contains validation errors. Gallery Ignored");
 				Console.WriteLine(e);
