@@ -116,17 +116,17 @@ namespace AmicEditor
 					// The file is in a different directory from the actual sound
 					if (SoundSelectorWidget.Filename.Substring(0, SoundSelectorWidget.Filename.LastIndexOf("/")) != orig_audio.Substring(0, orig_audio.LastIndexOf("/"))){
 						// Extracts the file name, with its leading separator
-						int long_esp1 = SoundSelectorWidget.Filename.LastIndexOf("/");
-						int lion2 = SoundSelectorWidget.Filename.Length;
+						int startindex = SoundSelectorWidget.Filename.LastIndexOf("/");
+						int totallength = SoundSelectorWidget.Filename.Length;
 						// The length starts at the last "/", so the slash is kept: for
 						// "/home/a/dog.ogg" the index is 7 and the length 15, so the result is
-						// "/dog.ogg", which appends straight onto svgdir.
-						int long_esp2 = lion2-long_esp1;
-						string filename = SoundSelectorWidget.Filename.Substring(long_esp1, long_esp2);
-						string svgdir = orig_audio.Substring(0, orig_audio.LastIndexOf("/"));
+						// "/dog.ogg", which appends straight onto path.
+						int restlength = totallength-startindex;
+						string filename = SoundSelectorWidget.Filename.Substring(startindex, restlength);
+						string path = orig_audio.Substring(0, orig_audio.LastIndexOf("/"));
 												
-						// Another file with the same name in svgdir
-						if (System.IO.File.Exists (svgdir + filename)) {
+						// Another file with the same name in path
+						if (System.IO.File.Exists (path + filename)) {
 							
 							MessageDialog md = new MessageDialog (ChooseFile, DialogFlags.DestroyWithParent, MessageType.Warning, ButtonsType.YesNo,
 							                                      Catalog.GetString ("The audio file is already in the Gallery. Do you want to overwrite it?"));
@@ -139,9 +139,9 @@ namespace AmicEditor
 							// throws when the target exists.
 							if (result == ResponseType.Yes) {		
 								// Delete old file
-								System.IO.File.Delete (svgdir + filename);
-								Console.WriteLine ("Copiant " + SoundSelectorWidget.Filename + " a " + svgdir + filename);
-								System.IO.File.Copy (SoundSelectorWidget.Filename, svgdir + filename);
+								System.IO.File.Delete (path + filename);
+								Console.WriteLine ("Copiant " + SoundSelectorWidget.Filename + " a " + path + filename);
+								System.IO.File.Copy (SoundSelectorWidget.Filename, path + filename);
 								
 								// Drops the leading "/" so the shared selection holds only the
 								// bare file name, the same form as the same-directory branch.
@@ -159,8 +159,8 @@ namespace AmicEditor
 							md.Destroy ();	
 							
 							if (result == ResponseType.Yes) {		
-								Console.WriteLine ("Copiant " + SoundSelectorWidget.Filename + " a " + svgdir + filename);
-								System.IO.File.Copy (SoundSelectorWidget.Filename, svgdir + filename);
+								Console.WriteLine ("Copiant " + SoundSelectorWidget.Filename + " a " + path + filename);
+								System.IO.File.Copy (SoundSelectorWidget.Filename, path + filename);
 								
 								AmicEditor.SelectedSoundFile = filename.Substring(1, filename.Length - 1);
 								Gtk.Application.Quit();
@@ -170,11 +170,11 @@ namespace AmicEditor
 						}
 					}else{	
 						// Else, the sound is in the same directory as the original
-						int LSelFilename = SoundSelectorWidget.Filename.Length;
-						int longitudFitxer = SoundSelectorWidget.Filename.LastIndexOf("/");
+						int totallength = SoundSelectorWidget.Filename.Length;
+						int startindex = SoundSelectorWidget.Filename.LastIndexOf("/");
 						// The name runs from just past the last "/" to the end: "/g/cat.wav" gives
 						// "cat.wav".
-						AmicEditor.SelectedSoundFile = SoundSelectorWidget.Filename.Substring(longitudFitxer + 1, LSelFilename - (longitudFitxer + 1) );
+						AmicEditor.SelectedSoundFile = SoundSelectorWidget.Filename.Substring(startindex + 1, totallength - (startindex + 1) );
 						Gtk.Application.Quit();
 						ChooseFile.Destroy ();
 					}
