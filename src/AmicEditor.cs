@@ -944,10 +944,10 @@ namespace AmicEditor
 		{
 			if (PictogramsActual != null)
 			{
-				Pictogram newtor = new Pictogram();
+				Pictogram newpict = new Pictogram();
 				if (!PictogramsActual.ExistsPicWithName("new"))
 				{
-					newtor.pictname = "new";
+					newpict.pictname = "new";
 				}
 				else
 				{
@@ -956,11 +956,11 @@ namespace AmicEditor
 					{
 						i++;
 					}
-					newtor.pictname = "new"+i.ToString();	
+					newpict.pictname = "new"+i.ToString();	
 				}
 				
-				newtor.background = PictogramsActual.BackgroundColor;
-				PictogramsActual.AddPictogram(newtor);
+				newpict.background = PictogramsActual.BackgroundColor;
+				PictogramsActual.AddPictogram(newpict);
 				String catAnt = PictogramsActual.cathegoryname;
 				AddPictogramsToView(PictogramsActual);
 				AddCathegoriesToView();

@@ -94,7 +94,7 @@ namespace AmicEditor {
 		/// Gdk.Color.ToString writes them without leading zeros, and keeps the high byte of each,
 		/// e.g. "rgb:a0a/8080/0" gives "#0a8000".
 		/// </summary>
-		public string TansformColor(string gtkcolor) {
+		public string TransformColor(string gtkcolor) {
 			string [] aux1 = gtkcolor.Split ( new char[] {':'} );
 			
 			// Split never returns an empty array, so this guard never fires; a string without ':'
@@ -264,15 +264,15 @@ namespace AmicEditor {
 				Sw.WriteLine("<cathegory xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"xsd/cathegory.xsd\">");
 				// Text values are XML-escaped, so a name containing '<' or '&' loads again.
 				Sw.WriteLine("<cathegoryname>"+SecurityElement.Escape(cathegoryname)+"</cathegoryname>");
-				Sw.WriteLine("<defaultColor>"+TansformColor(BackgroundColor.ToString())+"</defaultColor>");
+				Sw.WriteLine("<defaultColor>"+TransformColor(BackgroundColor.ToString())+"</defaultColor>");
 				Sw.WriteLine("<defaultFont>"+SecurityElement.Escape(DefaultFont)+"</defaultFont>");
-				Sw.WriteLine("<defaultFontColor>"+TansformColor(DefaultFontColor.ToString())+"</defaultFontColor>");
+				Sw.WriteLine("<defaultFontColor>"+TransformColor(DefaultFontColor.ToString())+"</defaultFontColor>");
 				Sw.WriteLine("<pictograms>");
 
 				foreach (Pictogram p in pictograms) {
 					Sw.WriteLine ("\t<pictogram>");
 					Sw.WriteLine ("\t<pictname>"+SecurityElement.Escape(p.pictname)+"</pictname>");
-					Sw.WriteLine ("\t<background>"+TansformColor(p.background.ToString())+"</background>");
+					Sw.WriteLine ("\t<background>"+TransformColor(p.background.ToString())+"</background>");
 					Sw.WriteLine ("\t<images>");
 					foreach (PictImage image in p.images) {
 						Sw.WriteLine ("\t\t<image>");
@@ -281,7 +281,7 @@ namespace AmicEditor {
 						Sw.WriteLine ("\t\t</image>");
 					}
 					Sw.WriteLine ("\t</images>");
-					Sw.WriteLine ("\t<caption fontface=\""+SecurityElement.Escape(p.fontface)+"\" size=\""+SecurityElement.Escape(p.fontsize)+"\" typeface=\""+SecurityElement.Escape(p.typeface)+"\" color=\""+TansformColor(p.fontcolor.ToString())+"\">"+SecurityElement.Escape(p.caption)+"</caption>"); 
+					Sw.WriteLine ("\t<caption fontface=\""+SecurityElement.Escape(p.fontface)+"\" size=\""+SecurityElement.Escape(p.fontsize)+"\" typeface=\""+SecurityElement.Escape(p.typeface)+"\" color=\""+TransformColor(p.fontcolor.ToString())+"\">"+SecurityElement.Escape(p.caption)+"</caption>"); 
 					Sw.WriteLine ("\t<action>");
 					Sw.WriteLine ("\t\t<speech>"+SecurityElement.Escape(p.actionSpeech)+"</speech>");
 					Sw.WriteLine ("\t\t<sound>"+SecurityElement.Escape(p.actionSound)+"</sound>");

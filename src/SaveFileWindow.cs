@@ -39,7 +39,7 @@ namespace AmicEditor {
 			btCancel.Clicked += new EventHandler (HandleBtCancelClicked);
 			BtOk.Clicked += new EventHandler (HandleBtOkClicked);
 		
-			ImgSelectorWidget.SelectionChanged += new EventHandler (HandleFilechooserwidget1SelectionChanged);
+			ImgSelectorWidget.SelectionChanged += new EventHandler (HandleImgSelectorWidgetSelectionChanged);
 
 		}	
 		
@@ -47,7 +47,7 @@ namespace AmicEditor {
 		/// Previews the selection scaled to 150x150 and sets ImageIsValid; a failed check leaves
 		/// the preview empty.
 		/// </summary>
-		void HandleFilechooserwidget1SelectionChanged (object sender, EventArgs e)
+		void HandleImgSelectorWidgetSelectionChanged (object sender, EventArgs e)
 		{
 			Console.WriteLine("there");
 			Gtk.Image img = new Gtk.Image();

@@ -8,12 +8,12 @@ namespace AmicEditor {
 		/// Returns false for any exception, schema errors and unreadable or missing files alike, so
 		/// callers cannot tell them apart. The schema takes the target namespace it declares.
 		/// </summary>
-		public static bool ValidaXSD(string fitxer,string doctype){
+		public static bool ValidaXSD(string fitxer,string xsd){
 			try {			
 				XmlReaderSettings xmlSettings = new XmlReaderSettings();
-				Console.WriteLine("Validating XML file "+fitxer+" with schema "+doctype);
+				Console.WriteLine("Validating XML file "+fitxer+" with schema "+xsd);
 				xmlSettings.ValidationType=ValidationType.Schema;
-				using (XmlReader schema = XmlReader.Create(doctype))
+				using (XmlReader schema = XmlReader.Create(xsd))
 					xmlSettings.Schemas.Add(null,schema);
 				using (XmlReader reader = XmlReader.Create(fitxer, xmlSettings))
 					{

@@ -69,8 +69,8 @@ namespace AmicEditor.Tests {
 			Assert.AreEqual(1, gallery.getCathegories().Count);
 			Cathegory food = gallery.GetPictogramsFrom("Food");
 			Assert.AreEqual(2, food.numpicts);
-			Assert.AreEqual("#00ff00", food.TansformColor(food.BackgroundColor.ToString()));
-			Assert.AreEqual("#0000ff", food.TansformColor(food.DefaultFontColor.ToString()));
+			Assert.AreEqual("#00ff00", food.TransformColor(food.BackgroundColor.ToString()));
+			Assert.AreEqual("#0000ff", food.TransformColor(food.DefaultFontColor.ToString()));
 			Assert.AreEqual("Serif 14", food.DefaultFont);
 
 			Pictogram apple = food.GetPictogram("apple");
@@ -78,8 +78,8 @@ namespace AmicEditor.Tests {
 			Assert.AreEqual(2, apple.images.Count);
 			Assert.AreEqual("An apple", apple.caption);
 			Assert.AreEqual(new string[] {"Serif", "14", "Bold Normal"}, new string[] {apple.fontface, apple.fontsize, apple.typeface});
-			Assert.AreEqual("#ff0000", food.TansformColor(apple.fontcolor.ToString()));
-			Assert.AreEqual("#ffff00", food.TansformColor(apple.background.ToString()));
+			Assert.AreEqual("#ff0000", food.TransformColor(apple.fontcolor.ToString()));
+			Assert.AreEqual("#ffff00", food.TransformColor(apple.background.ToString()));
 			Assert.AreEqual("apple.wav", apple.actionSound);
 			Assert.AreEqual(0, food.GetPictogram("bread").images.Count);
 		}
@@ -98,11 +98,11 @@ namespace AmicEditor.Tests {
 
 			Cathegory back = Load("Toys");
 			Assert.AreEqual("Toys.xml", cat.file);
-			Assert.AreEqual("#0a80ff", back.TansformColor(back.BackgroundColor.ToString()));
-			Assert.AreEqual("#ff8000", back.TansformColor(back.DefaultFontColor.ToString()));
+			Assert.AreEqual("#0a80ff", back.TransformColor(back.BackgroundColor.ToString()));
+			Assert.AreEqual("#ff8000", back.TransformColor(back.DefaultFontColor.ToString()));
 			Pictogram p = back.GetPictogram("ball");
-			Assert.AreEqual("#ff8000", back.TansformColor(p.background.ToString()));
-			Assert.AreEqual("#010f10", back.TansformColor(p.fontcolor.ToString()));
+			Assert.AreEqual("#ff8000", back.TransformColor(p.background.ToString()));
+			Assert.AreEqual("#010f10", back.TransformColor(p.fontcolor.ToString()));
 			Assert.AreEqual("ball.png", p.getImageFromTheme("Default"));
 			Assert.AreEqual("A ball", p.caption);
 			Assert.AreEqual("ball", p.actionSpeech);
